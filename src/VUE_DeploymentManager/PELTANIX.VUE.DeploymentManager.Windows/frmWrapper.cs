@@ -21,8 +21,8 @@ namespace PELTANIX.VUE.DeploymentManager.Windows
             showAlert = ConfigurationSettings.AppSettings["ShowAlert"] != null ? Convert.ToString(ConfigurationSettings.AppSettings["ShowAlert"]) : "0";
             try
             {
-                string releasesFolder = Environment.CurrentDirectory + @"\" + @"Releases";
-                string releasesPath = Environment.CurrentDirectory + @"\" + @"Releases" + @"\" + @"HDM_EXE.zip";
+                string releasesFolder = Environment.CurrentDirectory + Path.DirectorySeparatorChar + @"Releases";
+                string releasesPath = Environment.CurrentDirectory + Path.DirectorySeparatorChar + @"Releases" + Path.DirectorySeparatorChar + @"HDM_EXE.zip";
                 if (Directory.Exists(releasesFolder))
                 {
                     string extension = Path.GetExtension(releasesPath);
@@ -71,9 +71,9 @@ namespace PELTANIX.VUE.DeploymentManager.Windows
 
         private void RunDeploymentExe()
         {
-            if (File.Exists(Environment.CurrentDirectory + @"\" + @"PELTANIX.VUE.DeploymentManager.Windows.Main.exe"))
+            if (File.Exists(Environment.CurrentDirectory + Path.DirectorySeparatorChar + @"PELTANIX.VUE.DeploymentManager.Windows.Main.exe"))
             {
-                Process.Start(Environment.CurrentDirectory + @"\" + @"PELTANIX.VUE.DeploymentManager.Windows.Main.exe");
+                Process.Start(Environment.CurrentDirectory + Path.DirectorySeparatorChar + @"PELTANIX.VUE.DeploymentManager.Windows.Main.exe");
             }
             else
             {
