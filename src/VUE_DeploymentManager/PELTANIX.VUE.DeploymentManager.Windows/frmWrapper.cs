@@ -18,7 +18,7 @@ namespace PELTANIX.VUE.DeploymentManager.Windows
 
         private void HDM_WrapperExe()
         {
-            showAlert = ConfigurationSettings.AppSettings["ShowAlert"] != null ? Convert.ToString(ConfigurationSettings.AppSettings["ShowAlert"]) : "0";
+            showAlert = ConfigurationSettings.AppSettings["ShowAlert"] != null ? ConfigurationSettings.AppSettings["ShowAlert"] : "0";
             try
             {
                 string releasesFolder = Environment.CurrentDirectory + Path.DirectorySeparatorChar + @"Releases";
